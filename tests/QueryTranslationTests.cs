@@ -68,7 +68,8 @@ public class QueryTranslationTests
             Related = f.Shape.Relate(station, mask),
             Buffer = f.Shape.Buffer(2),
             Text = f.Shape.AsText(),
-            First = f.Parts.GetGeometryN(0)
+            First = f.Parts.GetGeometryN(0),
+            Hole = f.Shape.GetInteriorRingN(0)
         }));
 
         Assert.Contains("-- @station='NetTopologySuite.IO.Sdo.SdoGeometry' (DbType = Object)", sql);
@@ -80,6 +81,7 @@ public class QueryTranslationTests
         Assert.Contains("SDO_GEOM.SDO_BUFFER(\"f\".\"Shape\", 2, 0.005) AS \"Buffer\"", sql);
         Assert.Contains("SDO_UTIL.TO_WKTGEOMETRY(\"f\".\"Shape\") AS \"Text\"", sql);
         Assert.Contains("SDO_UTIL.EXTRACT(\"f\".\"Parts\", 1) AS \"First\"", sql);
+        Assert.Contains("SDO_UTIL.EXTRACT(\"f\".\"Shape\", 1, 2) AS \"Hole\"", sql);
     }
 
     [Fact]

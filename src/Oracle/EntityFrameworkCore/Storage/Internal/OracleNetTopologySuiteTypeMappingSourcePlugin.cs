@@ -35,7 +35,7 @@ public class OracleNetTopologySuiteTypeMappingSourcePlugin : IRelationalTypeMapp
 
         // A mapping matches a CLR type derived from Geometry, or, when no CLR type is given, the
         // store type name SDO_GEOMETRY in any letter case.
-        if ((clrType is not null && typeof(Geometry).IsAssignableFrom(clrType)) || string.Equals(mappingInfo.StoreTypeName, "SDO_GEOMETRY", StringComparison.OrdinalIgnoreCase))
+        if ((clrType is not null && typeof(Geometry).IsAssignableFrom(clrType)) || (clrType is null && string.Equals(mappingInfo.StoreTypeName, "SDO_GEOMETRY", StringComparison.OrdinalIgnoreCase)))
         {
             // Builds the mapping for the exact CLR type, so Point yields
             // OracleGeometryTypeMapping<Point>. A null CLR type falls back to Geometry. Each call

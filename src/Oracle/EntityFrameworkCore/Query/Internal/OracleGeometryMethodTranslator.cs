@@ -65,7 +65,7 @@ public class OracleGeometryMethodTranslator : IMethodCallTranslator
         var args = arguments.Select(arg => _sqlExpressionFactory.ApplyTypeMapping(arg, typeof(Geometry).IsAssignableFrom(arg.Type)
              ? _typeMappingSource.FindMapping(arg.Type, storeType)
              : _typeMappingSource.FindMapping(arg.Type))).ToArray();
-        var ba = args != null && args.Length > 0
+        var operands = args != null && args.Length > 0
             ? new SqlExpression[] { instance, args[0] }
             : new SqlExpression[] { instance };
 
@@ -77,9 +77,9 @@ public class OracleGeometryMethodTranslator : IMethodCallTranslator
         SqlExpression IsTrue(SqlExpression expression)
             => _sqlExpressionFactory.Equal(expression, _sqlExpressionFactory.Constant("TRUE"));
 
-        SqlExpression Relate(SqlExpression[] ba)
+        SqlExpression Relate(SqlExpression[] relateArguments)
             => _sqlExpressionFactory.Equal(
-                _sqlExpressionFactory.Function("SDO_RELATE", ba, true, new[] { true, true, false }, typeof(string)),
+                _sqlExpressionFactory.Function("SDO_RELATE", relateArguments, true, new[] { true, true, false }, typeof(string)),
                 _sqlExpressionFactory.Constant("TRUE"));
 
         SqlExpression CreateSpatialCase(SqlExpression[] expressionsToCheck, SqlExpression spatialFunction)
@@ -127,18 +127,18 @@ public class OracleGeometryMethodTranslator : IMethodCallTranslator
                 nameof(LineString.Reverse) when _oracleSQLCompatibility == OracleSQLCompatibility.DatabaseVersion23 => SqlFunction("SDO_UTIL.REVERSE_LINESTRING", new[] { instance }, typeof(Geometry), _typeMappingSource.FindMapping(storeType)),
                 // Ring 1 is the exterior ring, so the 0-based interior ring n is ring n + 2.
                 nameof(Polygon.GetInteriorRingN) => SqlFunction("SDO_UTIL.EXTRACT", new[] { instance, _sqlExpressionFactory.Constant(1), OneBased(OneBased(args![0])) }, typeof(Geometry), _typeMappingSource.FindMapping(method.ReturnType, storeType)),
-                nameof(Geometry.Relate) when args!.Count() == 2 && args![1].Type == typeof(string) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Add(_sqlExpressionFactory.Fragment("'mask='"), args![1], new OracleStringTypeMapping(null, null, OracleSQLCompatibility.DatabaseVersion23, false, null, true, null, false, null)) })),
-                nameof(Geometry.EqualsExact) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=EQUAL") })),
-                nameof(Geometry.EqualsTopologically) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=EQUAL") })),
-                nameof(Geometry.Disjoint) => CreateSpatialCase(ba, Relate(new[] { args![0], instance, _sqlExpressionFactory.Constant("mask=DISJOINT") })),
-                nameof(Geometry.Overlaps) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=OVERLAPBDYINTERSECT") })),
-                nameof(Geometry.Touches) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=TOUCH") })),
-                nameof(Geometry.Crosses) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=OVERLAPBDYDISJOINT") })),
-                nameof(Geometry.Covers) => CreateSpatialCase(ba, Relate(new[] { args![0], instance, _sqlExpressionFactory.Constant("mask=INSIDE+ONBOUNDARY") })),
-                nameof(Geometry.CoveredBy) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=INSIDE+ONBOUNDARY") })),
-                nameof(Geometry.Intersects) => CreateSpatialCase(ba, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=ANYINTERACT") })),
-                nameof(Geometry.Contains) => CreateSpatialCase(ba, IsTrue(SqlFunction("SDO_CONTAINS", new[] { instance, args![0] }, typeof(string)))),
-                nameof(Geometry.Within) => CreateSpatialCase(ba, IsTrue(SqlFunction("SDO_CONTAINS", new[] { args![0], instance }, typeof(string)))),
+                nameof(Geometry.Relate) when args!.Count() == 2 && args![1].Type == typeof(string) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Add(_sqlExpressionFactory.Fragment("'mask='"), args![1], new OracleStringTypeMapping(null, null, OracleSQLCompatibility.DatabaseVersion23, false, null, true, null, false, null)) })),
+                nameof(Geometry.EqualsExact) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=EQUAL") })),
+                nameof(Geometry.EqualsTopologically) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=EQUAL") })),
+                nameof(Geometry.Disjoint) => CreateSpatialCase(operands, Relate(new[] { args![0], instance, _sqlExpressionFactory.Constant("mask=DISJOINT") })),
+                nameof(Geometry.Overlaps) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=OVERLAPBDYINTERSECT") })),
+                nameof(Geometry.Touches) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=TOUCH") })),
+                nameof(Geometry.Crosses) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=OVERLAPBDYDISJOINT") })),
+                nameof(Geometry.Covers) => CreateSpatialCase(operands, Relate(new[] { args![0], instance, _sqlExpressionFactory.Constant("mask=INSIDE+ONBOUNDARY") })),
+                nameof(Geometry.CoveredBy) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=INSIDE+ONBOUNDARY") })),
+                nameof(Geometry.Intersects) => CreateSpatialCase(operands, Relate(new[] { instance, args![0], _sqlExpressionFactory.Constant("mask=ANYINTERACT") })),
+                nameof(Geometry.Contains) => CreateSpatialCase(operands, IsTrue(SqlFunction("SDO_CONTAINS", new[] { instance, args![0] }, typeof(string)))),
+                nameof(Geometry.Within) => CreateSpatialCase(operands, IsTrue(SqlFunction("SDO_CONTAINS", new[] { args![0], instance }, typeof(string)))),
                 nameof(Geometry.Distance) => _sqlExpressionFactory.Function("SDO_GEOM.SDO_DISTANCE", new[] { instance, args![0], _sqlExpressionFactory.Constant(_tolerance) }, true, TrueArrays[3], typeof(double)),
                 nameof(Geometry.IsWithinDistance) => _sqlExpressionFactory.Equal(_sqlExpressionFactory.Function("SDO_WITHIN_DISTANCE", new[] { instance, args![0], _sqlExpressionFactory.Add(_sqlExpressionFactory.Fragment("'distance='"), args![1], new OracleStringTypeMapping(null, null, OracleSQLCompatibility.DatabaseVersion23, true, null, true, null, false, null)) }, true, TrueArrays[3], typeof(string)), _sqlExpressionFactory.Constant("TRUE")),
                 nameof(Geometry.Buffer) => _sqlExpressionFactory.Function("SDO_GEOM.SDO_BUFFER", new[] { instance, args![0], _sqlExpressionFactory.Constant(_tolerance) }, true, new[] { true, true, false }, typeof(Geometry), _typeMappingSource.FindMapping(storeType)),

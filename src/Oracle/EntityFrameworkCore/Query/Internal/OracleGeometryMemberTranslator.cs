@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -168,12 +167,12 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
         {
             // IsEmpty means that the arguments passed to the Geometry.factory.CreatePoint or CreatePolygon are null.
             // Hence, SDO_GTYPE returns null, SDO_POINT, SDO_ELEM_INFO and SDO_ORDINATES returns null as well.
-            var isArgumentsNull = _sqlExpressionFactory.IsNull(instance);
+            var isInstanceNull = _sqlExpressionFactory.IsNull(instance);
             var sdoGtype = _sqlExpressionFactory.NiladicFunction(instance, "SDO_GTYPE", true, false, typeof(int), null);
             var sdoPoint = _sqlExpressionFactory.NiladicFunction(instance, "SDO_POINT", true, false, typeof(double[]), null);
             var sdoElemInfo = _sqlExpressionFactory.NiladicFunction(instance, "SDO_ELEM_INFO", true, false, typeof(double[]), null);
             var sdoOrdinates = _sqlExpressionFactory.NiladicFunction(instance, "SDO_ORDINATES", true, false, typeof(double[]), null);
-            var isPolygonEmpty = _sqlExpressionFactory.AndAlso(
+            var arePartsNull = _sqlExpressionFactory.AndAlso(
                 _sqlExpressionFactory.IsNull(sdoPoint), _sqlExpressionFactory.AndAlso(
                     _sqlExpressionFactory.IsNull(sdoElemInfo), _sqlExpressionFactory.IsNull(sdoOrdinates)
                 )
@@ -184,9 +183,9 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
             // empty. Anything else is false.
             return _sqlExpressionFactory.Case(new[]
                 {
-                    new CaseWhenClause(isArgumentsNull, _sqlExpressionFactory.Constant(null, typeof(bool?))),
+                    new CaseWhenClause(isInstanceNull, _sqlExpressionFactory.Constant(null, typeof(bool?))),
                     new CaseWhenClause(_sqlExpressionFactory.IsNull(sdoGtype), _sqlExpressionFactory.Constant(true)),
-                    new CaseWhenClause(isPolygonEmpty, _sqlExpressionFactory.Constant(true))
+                    new CaseWhenClause(arePartsNull, _sqlExpressionFactory.Constant(true))
                 },
                 _sqlExpressionFactory.Constant(false));
         }
@@ -199,7 +198,7 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
             var segmentEndPoint = Translate("SDO_LRS.GEOM_SEGMENT_END_PT", [instance], typeof(Point), null);
             var isSdoEqual = IsTrue(Translate("SDO_EQUAL", [segmentStartPoint!, segmentEndPoint!], typeof(string), null));
             var isSdoValid = Translate("SDO_GEOM.VALIDATE_GEOMETRY_WITH_CONTEXT", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(string), null);
-            return GetEmptyGeometryTCaseExpression(instance, _sqlExpressionFactory.AndAlso(isSdoEqual, IsTrue(isSdoValid)));
+            return CreateSpatialCase(instance, _sqlExpressionFactory.AndAlso(isSdoEqual, IsTrue(isSdoValid)));
         }
 
         return member.Name switch
@@ -214,8 +213,8 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
                     Translate("SDO_UTIL.EXTRACT", [instance, _sqlExpressionFactory.Constant(1), _sqlExpressionFactory.Constant(0)], typeof(Polygon), null)!
                 ], typeof(LineString), null),
             "GeometryType" => _sqlExpressionFactory.Case(_sqlExpressionFactory.NiladicFunction(instance, "SDO_GTYPE", true, true, typeof(int), null), _geometryTypeWhenThenList, null, null),
-            nameof(Polygon.IsSimple) => GetEmptyGeometryTCaseExpression(instance, IsTrue(Translate("SDO_GEOM.VALIDATE_GEOMETRY_WITH_CONTEXT", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(string), null))),
-            nameof(Polygon.IsValid) => GetEmptyGeometryTCaseExpression(instance, IsTrue(Translate("SDO_GEOM.VALIDATE_GEOMETRY_WITH_CONTEXT", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(string), null))),
+            nameof(Polygon.IsSimple) => CreateSpatialCase(instance, IsTrue(Translate("SDO_GEOM.VALIDATE_GEOMETRY_WITH_CONTEXT", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(string), null))),
+            nameof(Polygon.IsValid) => CreateSpatialCase(instance, IsTrue(Translate("SDO_GEOM.VALIDATE_GEOMETRY_WITH_CONTEXT", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(string), null))),
             nameof(Polygon.Length) => Translate("SDO_GEOM.SDO_LENGTH", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(double), null),
             nameof(Polygon.NumPoints) => Translate("SDO_UTIL.GETNUMVERTICES", [instance], typeof(int), null),
             nameof(Polygon.PointOnSurface) or nameof(Polygon.InteriorPoint) => Translate("SDO_GEOM.SDO_POINTONSURFACE", [instance, _sqlExpressionFactory.Constant(_tolerance)], typeof(Geometry), GetRelationalTypeMapping()),
@@ -223,7 +222,7 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
             nameof(LineString.StartPoint) => Translate("SDO_LRS.GEOM_SEGMENT_START_PT", [instance], typeof(Point), GetRelationalTypeMapping()),
             nameof(Polygon.OgcGeometryType) => _sqlExpressionFactory.Case(_sqlExpressionFactory.NiladicFunction(instance, "SDO_GTYPE", true, true, typeof(int), null), _ogcGeometryTypeWhenThenList, null, null),
             nameof(Polygon.NumInteriorRings) => _sqlExpressionFactory.Subtract(Translate("SDO_UTIL.GETNUMRINGS", [instance], typeof(int), null)!, _sqlExpressionFactory.Constant(1), null),
-            nameof(LineString.IsClosed) => GetEmptyGeometryTCaseExpression(instance, IsTrue(
+            nameof(LineString.IsClosed) => CreateSpatialCase(instance, IsTrue(
                 Translate("SDO_EQUAL", [
                             Translate("SDO_LRS.GEOM_SEGMENT_START_PT", [instance], typeof(Point), null)!, Translate("SDO_LRS.GEOM_SEGMENT_END_PT", [instance  ], typeof(Point), null)!
                         ], typeof(string), null)!)),
@@ -240,8 +239,8 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
 
         // Every function is marked nullable, and each argument propagates nullability, so a NULL
         // geometry makes the whole call NULL.
-        SqlExpression Translate(string name, SqlExpression[] args, Type returnType, [Optional, DefaultParameterValue(null)]
-            RelationalTypeMapping? typeMapping)
+        SqlExpression Translate(string name, SqlExpression[] args, Type returnType,
+            RelationalTypeMapping? typeMapping = null)
         {
             return _sqlExpressionFactory.Function(
                 name, args, nullable: true,
@@ -251,7 +250,7 @@ public class OracleGeometryMemberTranslator : IMemberTranslator
 
         // A NULL geometry gives a NULL bool. Otherwise the result is true only when the spatial
         // predicate holds. A false or NULL predicate gives false.
-        SqlExpression GetEmptyGeometryTCaseExpression(SqlExpression sqlExpression, SqlExpression spatialFunction)
+        SqlExpression CreateSpatialCase(SqlExpression sqlExpression, SqlExpression spatialFunction)
         {
             return _sqlExpressionFactory.Case(new[]
                 {

@@ -83,13 +83,11 @@ public class OracleGeometryTypeMapping<TGeometry> : RelationalGeometryTypeMappin
     /// <returns>SQL representation of the given value.</returns>
     protected override string GenerateNonNullSqlLiteral(object value)
     {
-        var stringBuilder = new StringBuilder();
         if (value is Geometry geometry)
         {
             // Uses the same converter as parameters, so literals and parameters come from one
             // writer. The cast assumes the converter's provider value is an SdoGeometry.
-            stringBuilder.Append(ToSdoConstructorString((SdoGeometry)SpatialConverter.ConvertToProvider(geometry)!));
-            return stringBuilder.ToString();
+            return ToSdoConstructorString((SdoGeometry)SpatialConverter.ConvertToProvider(geometry)!);
         }
         // Reached for a non-Geometry value, including one of the wrong runtime type.
         throw new InvalidOperationException("Invalid geometry literal.");

@@ -24,7 +24,7 @@ public class OracleGeometryCollectionMethodTranslator : IMethodCallTranslator
     /// match is not exactly one method. The generic definition is kept so that any closed
     /// ElementAt&lt;T&gt; can be compared against it.
     /// </summary>
-    private static readonly MethodInfo _collectionItem
+    private static readonly MethodInfo _elementAtMethod
         = typeof(Enumerable)
             .GetMethods(BindingFlags.Static | BindingFlags.Public)
             .Single(m => m.Name == nameof(Enumerable.ElementAt)
@@ -71,7 +71,7 @@ public class OracleGeometryCollectionMethodTranslator : IMethodCallTranslator
         // Only a result type of exactly Geometry matches, so ElementAt<Point> is not translated.
         // The list pattern requires exactly two arguments.
         if (method.IsGenericMethod
-            && method.GetGenericMethodDefinition() == _collectionItem
+            && method.GetGenericMethodDefinition() == _elementAtMethod
             && method.ReturnType == typeof(Geometry)
             && arguments is [var collection, var index])
         {
